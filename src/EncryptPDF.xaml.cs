@@ -7,7 +7,6 @@ namespace SellaNex
     using System.Threading;
     using System.Windows;
     using System.Windows.Controls;
-    using System.Windows.Shapes;
     using Microsoft.Win32;
     using iTextSharp.text;
     using iTextSharp.text.pdf;
@@ -174,7 +173,7 @@ namespace SellaNex
 					    document.Open();
 					    // This size only matters until the loop sets each page's own rotated size
 					    // before NewPage.
-					    document.SetPageSize(iTextSharp.text.PageSize.LEDGER.Rotate());
+					    document.SetPageSize(iTextSharp.text.PageSize.Ledger.Rotate());
 					    PdfContentByte cb = writer.DirectContent;
 					    
 					    // The percentage uses the page count of the current file, while
@@ -267,7 +266,7 @@ namespace SellaNex
             openEPUBFileDialog.Multiselect = false;
             openEPUBFileDialog.CheckFileExists = false;
             openEPUBFileDialog.Filter = "pdf files (*.pdf)|*.pdf|All files (*.*)|*.*";
-            if (Directory.Exists(txtdestinationPath.Text))
+            if (!string.IsNullOrEmpty(txtdestinationPath.Text) && Directory.Exists(Path.GetDirectoryName(txtdestinationPath.Text)))
             {
                 openEPUBFileDialog.InitialDirectory = Path.GetDirectoryName(txtdestinationPath.Text);
                 openEPUBFileDialog.FileName = Path.GetFileName(txtdestinationPath.Text);

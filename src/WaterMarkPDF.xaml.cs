@@ -8,7 +8,6 @@ namespace SellaNex
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Documents;
-    using System.Windows.Shapes;
     using Microsoft.Win32;
     using iTextSharp.text;
     using iTextSharp.text.pdf;
@@ -215,51 +214,51 @@ namespace SellaNex
 			                // listed here sets no colour, and the default fill applies.
 			                if(WaterMarkColor=="" || WaterMarkColor=="BLACK")
 			                {
-			                	under.SetColorFill(BaseColor.BLACK);
+			                	under.SetColorFill(BaseColor.Black);
 			                }
 			                else if(WaterMarkColor=="BLUE")
 			                {
-			                	under.SetColorFill(BaseColor.BLUE);
+			                	under.SetColorFill(BaseColor.Blue);
 			                }
 			                else if(WaterMarkColor=="CYAN")
 			                {
-			                	under.SetColorFill(BaseColor.CYAN);
+			                	under.SetColorFill(BaseColor.Cyan);
 			                }
 			                else if(WaterMarkColor=="DARK GRAY")
 			                {
-			                	under.SetColorFill(BaseColor.DARK_GRAY);
+			                	under.SetColorFill(BaseColor.DarkGray);
 			                }	
 			                else if(WaterMarkColor=="GRAY")
 			                {
-			                	under.SetColorFill(BaseColor.GRAY);
+			                	under.SetColorFill(BaseColor.Gray);
 			                }	
 			                else if(WaterMarkColor=="GREEN")
 			                {
-			                	under.SetColorFill(BaseColor.GREEN);
+			                	under.SetColorFill(BaseColor.Green);
 			                }	
 			                else if(WaterMarkColor=="LIGHT GRAY")
 			                {
-			                	under.SetColorFill(BaseColor.LIGHT_GRAY);
+			                	under.SetColorFill(BaseColor.LightGray);
 			                }	
 			                else if(WaterMarkColor=="ORANGE")
 			                {
-			                	under.SetColorFill(BaseColor.ORANGE);
+			                	under.SetColorFill(BaseColor.Orange);
 			                }
 			                else if(WaterMarkColor=="PINK")
 			                {
-			                	under.SetColorFill(BaseColor.PINK);
+			                	under.SetColorFill(BaseColor.Pink);
 			                }	
 			                else if(WaterMarkColor=="RED")
 			                {
-			                	under.SetColorFill(BaseColor.RED);
+			                	under.SetColorFill(BaseColor.Red);
 			                }	
 			                else if(WaterMarkColor=="WHITE")
 			                {
-			                	under.SetColorFill(BaseColor.WHITE);
+			                	under.SetColorFill(BaseColor.White);
 			                }	
 			                else if(WaterMarkColor=="YELLOW")
 			                {
-			                	under.SetColorFill(BaseColor.YELLOW);
+			                	under.SetColorFill(BaseColor.Yellow);
 			                }	
 			                
 			                
@@ -330,9 +329,7 @@ namespace SellaNex
             openEPUBFileDialog.Multiselect = false;
             openEPUBFileDialog.CheckFileExists = false;
             openEPUBFileDialog.Filter = "pdf files (*.pdf)|*.pdf|All files (*.*)|*.*";
-            // Directory.Exists is false for a path that names a file, so the initial folder and
-            // file name are only set when the box holds a folder path.
-            if (Directory.Exists(txtdestinationPath.Text))
+            if (!string.IsNullOrEmpty(txtdestinationPath.Text) && Directory.Exists(Path.GetDirectoryName(txtdestinationPath.Text)))
             {
                 openEPUBFileDialog.InitialDirectory = Path.GetDirectoryName(txtdestinationPath.Text);
                 openEPUBFileDialog.FileName = Path.GetFileName(txtdestinationPath.Text);

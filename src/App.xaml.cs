@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SellaNex
+{
+    public partial class App : Application
+    {
+    }
+}
