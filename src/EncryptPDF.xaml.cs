@@ -43,6 +43,7 @@ namespace SellaNex
                 foreach (String fileName in openPdfFileDialog.FileNames)
                 {
                     i++;
+                    lbxPDF.Items.Clear();
                     lbxPDF.Items.Add(Path.GetFullPath(fileName));
                 }
             BrowsePDF.Content = "Change PDF File";
@@ -105,6 +106,7 @@ namespace SellaNex
                     backgroundWorker.WorkerReportsProgress = true;
                     backgroundWorker.DoWork += worker_DoWork;
                     backgroundWorker.ProgressChanged += worker_ProgressChanged;
+                    backgroundWorker.RunWorkerCompleted += (s, args) => EnableControl();
                     backgroundWorker.RunWorkerAsync();
                 }
             }
@@ -143,7 +145,7 @@ namespace SellaNex
                 foreach (string filename in lbxPDF.Items)
                 {
                     // Entries of fewer than three characters make Substring throw, and that
-                    // exception ends up in the empty catch below.
+                    // exception ends up in the catch below.
                     if (filename.Substring(filename.Length - 3, 3).ToLower() != "pdf")
                     {
                         progressnume++;
@@ -162,13 +164,11 @@ namespace SellaNex
 			            PdfReader reader = new PdfReader(filename);
 			            
 					    Document document = new Document();
-					    // Every listed file is written to the same pdfDest with FileMode.Create,
-					    // so only the last file's output remains.
+					    // Browse keeps a single file in the list, so pdfDest is written once.
 					    PdfWriter writer = PdfWriter.GetInstance(document, new FileStream(pdfDest, FileMode.Create));
-						// The same password is used as user and owner password, and only copying
-						// is granted. Passing false for strength selects the library's weaker key
-						// length.
-						writer.SetEncryption(false, Password, Password, PdfWriter.ALLOW_COPY);
+						// The password opens the file with only copying granted; the library picks a
+						// random owner password, and the key is AES 128-bit.
+						writer.SetEncryption(PdfWriter.ENCRYPTION_AES_128, Password, null, PdfWriter.ALLOW_COPY);
 					    
 					    document.Open();
 					    // This size only matters until the loop sets each page's own rotated size
@@ -213,13 +213,16 @@ namespace SellaNex
 					    // Closing the document finishes the encrypted file. If an exception is
 					    // thrown before this, the file is left incomplete.
 					    document.Close();
+			            reader.Close();
 	                }
 	                ProgressMessage = "Encrypt process completed successfully. You can find Encrypted pdf on path: " + System.Configuration.ConfigurationSettings.AppSettings.Get("EncryptDestinationPath");
 			        (sender as BackgroundWorker).ReportProgress(100);
 			        Thread.Sleep(50);
                 }
+                else
+                    MessageBox.Show("Please select PDF file to Encrypt", "Select PDF files", MessageBoxButton.OK);
             }
-            catch (Exception) { }
+            catch (Exception ex) { MessageBox.Show("Encrypt process failed: " + ex.Message, "Encrypt PDF", MessageBoxButton.OK); }
         }
 
         /// <summary>

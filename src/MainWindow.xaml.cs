@@ -3,7 +3,7 @@ using System.Windows;
 namespace SellaNex
 {
     /// <summary>
-    /// Opens a new tool window at each click, since a tool window stays disabled after its run.
+    /// Opens a new tool window at each click.
     /// </summary>
     public partial class MainWindow : Window
     {

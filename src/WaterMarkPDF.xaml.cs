@@ -48,8 +48,8 @@ namespace SellaNex
                 foreach (String fileName in openPdfFileDialog.FileNames)
                 {
                     i++;
-                    // Multiselect is off, so at most one path is added per browse, but repeated
-                    // browsing adds more entries to the list.
+                    // Multiselect is off, so the chosen path replaces the listed one.
+                    lbxPDF.Items.Clear();
                     lbxPDF.Items.Add(Path.GetFullPath(fileName));
                 }
             BrowsePDF.Content = "Change PDF File";
@@ -110,13 +110,12 @@ namespace SellaNex
 
                 if (IsReadyForWaterMarked)
                 {
-                    // The controls stay disabled after success, because only the error paths call
-                    // EnableControl.
                     DisableControl();
                     BackgroundWorker backgroundWorker = new BackgroundWorker();
                     backgroundWorker.WorkerReportsProgress = true;
                     backgroundWorker.DoWork += worker_DoWork;
                     backgroundWorker.ProgressChanged += worker_ProgressChanged;
+                    backgroundWorker.RunWorkerCompleted += (s, args) => EnableControl();
                     backgroundWorker.RunWorkerAsync();
                 }
             }
@@ -158,7 +157,7 @@ namespace SellaNex
                 {
                     // The last three characters decide whether an entry is a PDF,
                     // case-insensitively. Any one non-PDF entry stops the check and the whole run
-                    // is skipped without a message.
+                    // is skipped with a message.
                     if (filename.Substring(filename.Length - 3, 3).ToLower() != "pdf")
                     {
                         progressnume++;
@@ -177,9 +176,7 @@ namespace SellaNex
 	                {
 			            PdfReader reader = new PdfReader(filename);
 			            
-			            // Every file in the list is written to the same pdfDest with
-			            // FileMode.Create, so each file replaces the previous output and only the
-			            // last one remains.
+			            // Browse keeps a single file in the list, so pdfDest is written once.
 			            PdfStamper stamper = new PdfStamper(reader,new FileStream(pdfDest, FileMode.Create));
 			            
 			            progressdeno = reader.NumberOfPages;
@@ -279,8 +276,10 @@ namespace SellaNex
 			        (sender as BackgroundWorker).ReportProgress(100);
 			        Thread.Sleep(50);
                 }
+                else
+                    MessageBox.Show("Please select PDF file to WaterMark", "Select PDF files", MessageBoxButton.OK);
             }
-            catch (Exception) { }
+            catch (Exception ex) { MessageBox.Show("WaterMark process failed: " + ex.Message, "WaterMark PDF", MessageBoxButton.OK); }
         }
 
         /// <summary>

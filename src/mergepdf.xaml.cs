@@ -90,6 +90,7 @@ namespace SellaNex
                     bgWorker.WorkerReportsProgress = true;
                     bgWorker.DoWork += new DoWorkEventHandler(worker_DoWork);
                     bgWorker.ProgressChanged += new ProgressChangedEventHandler(worker_ProgressChanged);
+                    bgWorker.RunWorkerCompleted += (s, args) => EnableControl();
                     bgWorker.RunWorkerAsync();
                 }
             }
@@ -102,7 +103,7 @@ namespace SellaNex
 
         /// <summary>
         /// Runs on the worker thread and joins every page of every listed PDF, in list order, into
-        /// the output path. Any exception inside the try block ends the run silently.
+        /// the output path. Any exception inside the try block ends the run with a message.
         /// </summary>
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -149,7 +150,7 @@ namespace SellaNex
                         System.Threading.Thread.Sleep(50);
                         if (files != "")
                         {
-                            // Readers are kept in the list and never closed in this method,
+                            // Readers are kept in the list and closed only after the last pass,
                             // because each later pass reads pages from all the earlier readers
                             // again.
                             PdfReader reader = new PdfReader(files);
@@ -175,15 +176,20 @@ namespace SellaNex
                         }
                         i = i + 1;
                     }
+                    foreach (PdfReader reader in readerList)
+                        reader.Close();
                     // The message is stored before the final report, because the label only picks
                     // it up in the ProgressChanged handler.
                     ProgressMessage = "Merge process completed successfully. You can find merged pdf on path: " + System.Configuration.ConfigurationSettings.AppSettings["MergeDestinationPath"];
                     (sender as BackgroundWorker).ReportProgress(100);
                     System.Threading.Thread.Sleep(50);
                 }
+                else
+                    System.Windows.MessageBox.Show("Please select two or more PDF file to merge", "Select PDF files", System.Windows.MessageBoxButton.OK);
             }
             catch (Exception ex)
             {
+                System.Windows.MessageBox.Show("Merge process failed: " + ex.Message, "Merge PDF", System.Windows.MessageBoxButton.OK);
             }
         }
 

@@ -34,6 +34,7 @@ namespace SellaNex
                 foreach (String file in dlg.FileNames)
                 {
                     i++;
+                    lbxPDF.Items.Clear();
                     lbxPDF.Items.Add(System.IO.Path.GetFullPath(file));
                 }
             }
@@ -91,13 +92,14 @@ namespace SellaNex
                 if (IsExecute == true)
                 {
                     // Controls stay disabled for the whole run so the page text and the file list
-                    // cannot change while the worker reads them. Nothing in this class re-enables
-                    // them after a successful run.
+                    // cannot change while the worker reads them. RunWorkerCompleted enables them
+                    // again when the run ends.
                     DisableControl();
                     BackgroundWorker bgWorker = new BackgroundWorker();
                     bgWorker.WorkerReportsProgress = true;
                     bgWorker.DoWork += new DoWorkEventHandler(worker_DoWork);
                     bgWorker.ProgressChanged += new ProgressChangedEventHandler(worker_ProgressChanged);
+                    bgWorker.RunWorkerCompleted += (s, args) => EnableControl();
                     bgWorker.RunWorkerAsync();
                 }
             }
@@ -110,7 +112,7 @@ namespace SellaNex
         /// <summary>
         /// Runs on the worker thread. It parses the page selection, then copies those pages from
         /// each listed PDF into the single output path. Any exception inside the try block ends the
-        /// run with no message.
+        /// run with a message.
         /// </summary>
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -192,13 +194,12 @@ namespace SellaNex
                         // The output page size comes from the first selected page, with its
                         // rotation applied.
                         sourceDocument = new Document(reader.GetPageSizeWithRotation(Convert.ToInt32(arrayPage[0])));
-                        // FileMode.Create truncates the output on every pass. With more than one
-                        // listed file, only the pages from the last one remain.
+                        // FileMode.Create replaces any earlier output; Browse keeps a single file
+                        // in the list.
                         pdfCopyProvider = new PdfCopy(sourceDocument, new System.IO.FileStream(strpath, System.IO.FileMode.Create));
                         sourceDocument.Open();
                         // pdfcount now holds the number of selected pages and drives the
-                        // percentage. For example, 4 pages report 25, 50, 75, then 100. i is not
-                        // reset per file, so a second file would push the value past 100.
+                        // percentage. For example, 4 pages report 25, 50, 75, then 100.
                         pdfcount = arrayPage.Count;
                         foreach (string varArraypage in arrayPage)
                         {
@@ -219,9 +220,12 @@ namespace SellaNex
                     (sender as BackgroundWorker).ReportProgress(100);
                     System.Threading.Thread.Sleep(50);
                 }
+                else
+                    System.Windows.MessageBox.Show("Please select PDF file to Split", "Select PDF files", System.Windows.MessageBoxButton.OK);
             }
             catch (Exception ex)
             {
+                System.Windows.MessageBox.Show("Split process failed: " + ex.Message, "Split PDF", System.Windows.MessageBoxButton.OK);
             }
         }
 
