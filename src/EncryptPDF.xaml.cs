@@ -34,7 +34,6 @@ namespace SellaNex
         /// </summary>
         private void BrowsePDF_Click(object sender, RoutedEventArgs e)
         {
-            int i = 0;
             OpenFileDialog openPdfFileDialog = new OpenFileDialog();
             openPdfFileDialog.Multiselect = false;
             openPdfFileDialog.Filter = "pdf files (*.pdf)|*.pdf|All files (*.*)|*.*";
@@ -42,7 +41,6 @@ namespace SellaNex
             if (boolResult.HasValue && boolResult.Value)
                 foreach (String fileName in openPdfFileDialog.FileNames)
                 {
-                    i++;
                     lbxPDF.Items.Clear();
                     lbxPDF.Items.Add(Path.GetFullPath(fileName));
                 }
@@ -264,7 +262,6 @@ namespace SellaNex
         /// </summary>
         private void btnChangeDestinationPath_Click(object sender, RoutedEventArgs e)
         {
-            int i = 0;
             OpenFileDialog openEPUBFileDialog = new OpenFileDialog();
             openEPUBFileDialog.Multiselect = false;
             openEPUBFileDialog.CheckFileExists = false;
@@ -279,7 +276,6 @@ namespace SellaNex
             if (boolResult.HasValue && boolResult.Value)
                 foreach (String fileName in openEPUBFileDialog.FileNames)
                 {
-                    i++;
                     txtdestinationPath.Text = Path.GetFullPath(fileName);
                     // The setting changes only in memory. EncryptPDFbtn_Click and the worker read
                     // this key, not the text box.

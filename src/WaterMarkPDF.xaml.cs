@@ -39,7 +39,6 @@ namespace SellaNex
         /// </summary>
         private void BrowsePDF_Click(object sender, RoutedEventArgs e)
         {
-            int i = 0;
             OpenFileDialog openPdfFileDialog = new OpenFileDialog();
             openPdfFileDialog.Multiselect = false;
             openPdfFileDialog.Filter = "pdf files (*.pdf)|*.pdf|All files (*.*)|*.*";
@@ -47,7 +46,6 @@ namespace SellaNex
             if (boolResult.HasValue && boolResult.Value)
                 foreach (String fileName in openPdfFileDialog.FileNames)
                 {
-                    i++;
                     // Multiselect is off, so the chosen path replaces the listed one.
                     lbxPDF.Items.Clear();
                     lbxPDF.Items.Add(Path.GetFullPath(fileName));
@@ -323,7 +321,6 @@ namespace SellaNex
         /// </summary>
         private void btnChangeDestinationPath_Click(object sender, RoutedEventArgs e)
         {
-            int i = 0;
             OpenFileDialog openEPUBFileDialog = new OpenFileDialog();
             openEPUBFileDialog.Multiselect = false;
             openEPUBFileDialog.CheckFileExists = false;
@@ -338,7 +335,6 @@ namespace SellaNex
             if (boolResult.HasValue && boolResult.Value)
                 foreach (String fileName in openEPUBFileDialog.FileNames)
                 {
-                    i++;
                     txtdestinationPath.Text = Path.GetFullPath(fileName);
                     // AppSettings.Set changes the in-memory collection only, so the choice lasts
                     // for this session. The worker and the click handler read the path from this

@@ -24,7 +24,6 @@ namespace SellaNex
 
         private void BrowsePDF_Click(object sender, RoutedEventArgs e)
         {
-            int i = 0;
             OpenFileDialog dlg = new OpenFileDialog();
             dlg.Multiselect = true;
             dlg.Filter = "pdf files (*.pdf)|*.pdf|All files (*.*)|*.*";
@@ -34,7 +33,6 @@ namespace SellaNex
             {
                 foreach (String file in dlg.FileNames)
                 {
-                    i++;
                     lbxPDF.Items.Add(System.IO.Path.GetFullPath(file));
                 }
             }
@@ -224,7 +222,6 @@ namespace SellaNex
         /// </summary>
         private void btnChangeDestinationPath_Click(object sender, RoutedEventArgs e)
         {
-            int i = 0;
             OpenFileDialog dlg = new OpenFileDialog();
             dlg.Multiselect = false;
             dlg.CheckFileExists = false;
@@ -241,7 +238,6 @@ namespace SellaNex
             {
                 foreach (String file in dlg.FileNames)
                 {
-                    i++;
                     txtdestinationPath.Text = System.IO.Path.GetFullPath(file);
                     System.Configuration.ConfigurationSettings.AppSettings["MergeDestinationPath"] = System.IO.Path.GetFullPath(file);
 

@@ -23,7 +23,6 @@ namespace SellaNex
 
         private void BrowsePDF_Click(object sender, RoutedEventArgs e)
         {
-            int i = 0;
             OpenFileDialog dlg = new OpenFileDialog();
             dlg.Multiselect = false;
             dlg.Filter = "pdf files (*.pdf)|*.pdf|All files (*.*)|*.*";
@@ -33,7 +32,6 @@ namespace SellaNex
             {
                 foreach (String file in dlg.FileNames)
                 {
-                    i++;
                     lbxPDF.Items.Clear();
                     lbxPDF.Items.Add(System.IO.Path.GetFullPath(file));
                 }
@@ -262,7 +260,6 @@ namespace SellaNex
         /// </summary>
         private void btnChangeDestinationPath_Click(object sender, RoutedEventArgs e)
         {
-            int i = 0;
             OpenFileDialog dlg = new OpenFileDialog();
             dlg.Multiselect = false;
             dlg.CheckFileExists = false;
@@ -281,7 +278,6 @@ namespace SellaNex
             {
                 foreach (String file in dlg.FileNames)
                 {
-                    i++;
                     txtdestinationPath.Text = System.IO.Path.GetFullPath(file);
                     System.Configuration.ConfigurationSettings.AppSettings["SplitDestinationPath"] = System.IO.Path.GetFullPath(file);
 
