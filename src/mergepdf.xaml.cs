@@ -105,7 +105,7 @@ namespace SellaNex
         /// </summary>
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            int resalt = 0, i = 1, target = 0, pdfcount = 0;
+            int progress = 0, i = 1, target = 0, pdfcount = 0;
             string strpath = System.Configuration.ConfigurationSettings.AppSettings["MergeDestinationPath"];
 
             // The folder is checked again here because it can vanish after the click and before
@@ -143,8 +143,8 @@ namespace SellaNex
                     {
                         // Progress is reported per input file. For example, with 4 files the
                         // values are 25, 50, 75, 100, and then a final 100 at the end.
-                        resalt = (i) * 100 / pdfcount;
-                        (sender as BackgroundWorker).ReportProgress(resalt);
+                        progress = (i) * 100 / pdfcount;
+                        (sender as BackgroundWorker).ReportProgress(progress);
                         System.Threading.Thread.Sleep(50);
                         if (files != "")
                         {

@@ -114,7 +114,7 @@ namespace SellaNex
         /// </summary>
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            int resalt = 0, i = 1, target = 0, pdfcount = 0;
+            int progress = 0, i = 1, target = 0, pdfcount = 0;
             string strpath = System.Configuration.ConfigurationSettings.AppSettings["SplitDestinationPath"];
 
             // The folder is checked again because it may have been removed between the click and
@@ -201,8 +201,8 @@ namespace SellaNex
                         pdfcount = arrayPage.Count;
                         foreach (string varArraypage in arrayPage)
                         {
-                            resalt = (i) * 100 / pdfcount;
-                            (sender as BackgroundWorker).ReportProgress(resalt);
+                            progress = (i) * 100 / pdfcount;
+                            (sender as BackgroundWorker).ReportProgress(progress);
                             // The short pause gives the UI thread time to draw each progress step.
                             System.Threading.Thread.Sleep(50);
                             importedPage = pdfCopyProvider.GetImportedPage(reader, Convert.ToInt32(varArraypage));
