@@ -123,7 +123,7 @@ namespace SellaNex
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
             int progress = 0, progresscount = 1;
-            int progressdeno = 0, progressnume = 0;
+            int progressdeno = 0, nonpdfcount = 0;
             string pdfDest = ConfigurationSettings.AppSettings.Get("EncryptDestinationPath");
             if (!Directory.Exists(Path.GetDirectoryName(pdfDest)))
             {
@@ -146,7 +146,7 @@ namespace SellaNex
                     // exception ends up in the catch below.
                     if (filename.Substring(filename.Length - 3, 3).ToLower() != "pdf")
                     {
-                        progressnume++;
+                        nonpdfcount++;
                         break;
                     }
                     else
@@ -155,7 +155,7 @@ namespace SellaNex
                     }
                 }
 
-                if(progressnume==0 && progressdeno>0)
+                if(nonpdfcount==0 && progressdeno>0)
                 {
 	                foreach (string filename in lbxPDF.Items)
 	                {

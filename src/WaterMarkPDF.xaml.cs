@@ -132,7 +132,7 @@ namespace SellaNex
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
             int progress = 0, progresscount = 1;
-            int progressdeno = 0, progressnume = 0;
+            int progressdeno = 0, nonpdfcount = 0;
             string pdfDest = ConfigurationSettings.AppSettings.Get("WaterMarkDestinationPath");
             if (!Directory.Exists(Path.GetDirectoryName(pdfDest)))
             {
@@ -158,7 +158,7 @@ namespace SellaNex
                     // is skipped with a message.
                     if (filename.Substring(filename.Length - 3, 3).ToLower() != "pdf")
                     {
-                        progressnume++;
+                        nonpdfcount++;
                         break;
                     }
                     else
@@ -168,7 +168,7 @@ namespace SellaNex
                 }
 
                 // Stamping runs only when every listed entry ended in "pdf" and at least one did.
-                if(progressnume==0 && progressdeno>0)
+                if(nonpdfcount==0 && progressdeno>0)
                 {
 	                foreach (string filename in lbxPDF.Items)
 	                {

@@ -105,7 +105,7 @@ namespace SellaNex
         /// </summary>
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            int progress = 0, i = 1, target = 0, pdfcount = 0;
+            int progress = 0, i = 1, nonpdfcount = 0, pdfcount = 0;
             string strpath = System.Configuration.ConfigurationSettings.AppSettings["MergeDestinationPath"];
 
             // The folder is checked again here because it can vanish after the click and before
@@ -130,12 +130,12 @@ namespace SellaNex
                     // three characters. The first mismatch stops the check and skips the merge.
                     if (varpdfpath.ToString().Substring(varpdfpath.ToString().Length - 3, 3).ToLower() != "pdf")
                     {
-                        target += 1;
+                        nonpdfcount += 1;
                         break;
                     }
                     pdfcount += 1;
                 }
-                if (target == 0 && pdfcount > 1)
+                if (nonpdfcount == 0 && pdfcount > 1)
                 {
                     List<PdfReader> readerList = new List<PdfReader>();
 

@@ -114,7 +114,7 @@ namespace SellaNex
         /// </summary>
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
-            int progress = 0, i = 1, target = 0, pdfcount = 0;
+            int progress = 0, i = 1, nonpdfcount = 0, pdfcount = 0;
             string strpath = System.Configuration.ConfigurationSettings.AppSettings["SplitDestinationPath"];
 
             // The folder is checked again because it may have been removed between the click and
@@ -137,15 +137,15 @@ namespace SellaNex
                 {
                     // Only the last three characters are compared, case-insensitively. For
                     // example, "a.PDF" passes and "a.txt" fails. The loop stops at the first
-                    // failure, and a nonzero target skips all copying.
+                    // failure, and a nonzero nonpdfcount skips all copying.
                     if (varpdfpath.ToString().Substring(varpdfpath.ToString().Length - 3, 3).ToLower() != "pdf")
                     {
-                        target += 1;
+                        nonpdfcount += 1;
                         break;
                     }
                     pdfcount += 1;
                 }
-                if (target == 0 && pdfcount > 0)
+                if (nonpdfcount == 0 && pdfcount > 0)
                 {
                     PdfReader reader = null;
                     Document sourceDocument = null;
