@@ -262,19 +262,19 @@ namespace SellaNex
         /// </summary>
         private void btnChangeDestinationPath_Click(object sender, RoutedEventArgs e)
         {
-            OpenFileDialog openEPUBFileDialog = new OpenFileDialog();
-            openEPUBFileDialog.Multiselect = false;
-            openEPUBFileDialog.CheckFileExists = false;
-            openEPUBFileDialog.Filter = "pdf files (*.pdf)|*.pdf|All files (*.*)|*.*";
+            OpenFileDialog openDestinationFileDialog = new OpenFileDialog();
+            openDestinationFileDialog.Multiselect = false;
+            openDestinationFileDialog.CheckFileExists = false;
+            openDestinationFileDialog.Filter = "pdf files (*.pdf)|*.pdf|All files (*.*)|*.*";
             if (!string.IsNullOrEmpty(txtdestinationPath.Text) && Directory.Exists(Path.GetDirectoryName(txtdestinationPath.Text)))
             {
-                openEPUBFileDialog.InitialDirectory = Path.GetDirectoryName(txtdestinationPath.Text);
-                openEPUBFileDialog.FileName = Path.GetFileName(txtdestinationPath.Text);
+                openDestinationFileDialog.InitialDirectory = Path.GetDirectoryName(txtdestinationPath.Text);
+                openDestinationFileDialog.FileName = Path.GetFileName(txtdestinationPath.Text);
 
             }
-            bool? boolResult = openEPUBFileDialog.ShowDialog();
+            bool? boolResult = openDestinationFileDialog.ShowDialog();
             if (boolResult.HasValue && boolResult.Value)
-                foreach (String fileName in openEPUBFileDialog.FileNames)
+                foreach (String fileName in openDestinationFileDialog.FileNames)
                 {
                     txtdestinationPath.Text = Path.GetFullPath(fileName);
                     // The setting changes only in memory. EncryptPDFbtn_Click and the worker read
