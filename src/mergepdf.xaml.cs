@@ -139,19 +139,19 @@ namespace SellaNex
                 {
                     List<PdfReader> readerList = new List<PdfReader>();
 
-                    foreach (string files in lbxPDF.Items)
+                    foreach (string filename in lbxPDF.Items)
                     {
                         // Progress is reported per input file. For example, with 4 files the
                         // values are 25, 50, 75, 100, and then a final 100 at the end.
                         progress = (i) * 100 / pdfcount;
                         (sender as BackgroundWorker).ReportProgress(progress);
                         System.Threading.Thread.Sleep(50);
-                        if (files != "")
+                        if (filename != "")
                         {
                             // Readers are kept in the list and closed only after the last pass,
                             // because each later pass reads pages from all the earlier readers
                             // again.
-                            PdfReader reader = new PdfReader(files);
+                            PdfReader reader = new PdfReader(filename);
                             readerList.Add(reader);
                             // Pages are drawn onto A4 with zero margins as images of the imported
                             // pages, so every output page is A4 whatever the source page size.
@@ -162,11 +162,11 @@ namespace SellaNex
                             PdfWriter writer = PdfWriter.GetInstance(document, new System.IO.FileStream(strpath, System.IO.FileMode.Create));
 
                             document.Open();
-                            foreach (PdfReader var in readerList)
+                            foreach (PdfReader collectedReader in readerList)
                             {
-                                for (int page = 1; page <= var.NumberOfPages; page++)
+                                for (int page = 1; page <= collectedReader.NumberOfPages; page++)
                                 {
-                                    PdfImportedPage importedPage = writer.GetImportedPage(var, page);
+                                    PdfImportedPage importedPage = writer.GetImportedPage(collectedReader, page);
                                     document.Add(iTextSharp.text.Image.GetInstance(importedPage));
                                 }
                             }

@@ -186,9 +186,9 @@ namespace SellaNex
                         arrayPage.Add(SelectedPage);
                     }
 
-                    foreach (string files in lbxPDF.Items)
+                    foreach (string filename in lbxPDF.Items)
                     {
-                        reader = new PdfReader(files);
+                        reader = new PdfReader(filename);
                         // The output page size comes from the first selected page, with its
                         // rotation applied.
                         sourceDocument = new Document(reader.GetPageSizeWithRotation(Convert.ToInt32(arrayPage[0])));
