@@ -69,7 +69,7 @@ namespace SellaNex
                     }
                     else
                     {
-                        //setting focus to brower button
+                        //setting focus to the Change button
                         btnChangeDestinationPath.Focus();
                     }
                 }
@@ -108,7 +108,7 @@ namespace SellaNex
                     backgroundWorker.RunWorkerAsync();
                 }
             }
-            //if ins't selected
+            //if it isn't selected
             else
             {
                 MessageBox.Show("Please select PDF file to Encrypt", "Select PDF files", MessageBoxButton.OK);

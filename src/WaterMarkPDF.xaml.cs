@@ -78,7 +78,7 @@ namespace SellaNex
                     }
                     else
                     {
-                        //setting focus to brower button
+                        //setting focus to the Change button
                         btnChangeDestinationPath.Focus();
                     }
                 }
@@ -117,7 +117,7 @@ namespace SellaNex
                     backgroundWorker.RunWorkerAsync();
                 }
             }
-            //if ins't selected
+            //if it isn't selected
             else
             {
                 MessageBox.Show("Please select PDF file to WaterMark", "Select PDF files", MessageBoxButton.OK);
